@@ -87,8 +87,7 @@ namespace gaugeConnectionManager
             stopwatch.Stop();
             TimeSpan ts = stopwatch.Elapsed;
             SCPITester.Program.myFormObject.scanningSerialPortsPanel.Visible = false;
-            // TotalSeconds is compared with 3000, which is fifty minutes, not three seconds.
-            if (ts.TotalSeconds > 3000)
+            if (ts.TotalMilliseconds > 3000)
             {
                 SCPITester.Program.myFormObject.autoConnectTimeoutMethod();
             }
