@@ -36,7 +36,7 @@ namespace SCPITester
         public void autoConnectTimer_Tick(object sender, EventArgs e)
         {
             scanningSerialPortsPanel.Visible = true;
-            scanningSerialPortsPanel.Refresh();
+            Application.DoEvents();
             gaugeConnectionsManager.manageDeviceDictionaryEntries(portName_GaugeIdDictionary);
             connectedGaugesListBox.Items.Clear();
             foreach (var pair in portName_GaugeIdDictionary)
