@@ -56,7 +56,7 @@ namespace SCPITester.Tests
         public void DiscoveryListsPortsWhoseCaptionHoldsAGaugeName()
         {
             startGauge("/dev/ttyUSB92", "MSP430", "A,B,C,D");
-            File.Delete("/tmp/gauge-test-ports");
+            File.Delete("/tmp/gauge-test-ports"); // so /dev/ttyUSB92 has no row
             startGauge("/dev/ttyUSB90", "USB Serial Device", "A,B,C,D");
             startGauge("/dev/ttyUSB91", "Communications Port", "A,B,C,D");
             form.Show();
