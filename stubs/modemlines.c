@@ -8,11 +8,14 @@
 
 int ioctl(int fd, unsigned long request, ...)
 {
+    static int (*realIoctl)(int, unsigned long, void *);
     va_list args;
     va_start(args, request);
     void *argument = va_arg(args, void *);
     va_end(args);
-    int result = ((int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl"))(fd, request, argument);
+    if (!realIoctl)
+        realIoctl = (int (*)(int, unsigned long, void *))dlsym(RTLD_NEXT, "ioctl");
+    int result = realIoctl(fd, request, argument);
     if (result < 0 && errno == ENOTTY
         && (request == TIOCMGET || request == TIOCMSET || request == TIOCMBIS || request == TIOCMBIC))
     {
