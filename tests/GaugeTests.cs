@@ -32,6 +32,7 @@ namespace SCPITester.Tests
 
         private void startGauge(string port, string caption, string id)
         {
+            File.Delete(port); // a link left from elsewhere would end the wait below too soon
             string gauge = AppDomain.CurrentDomain.BaseDirectory + "/../../../../stubs/gauge";
             gauges.Add(Process.Start(new ProcessStartInfo(gauge, port + " \"" + caption + "\" " + id) { UseShellExecute = false }));
             for (int i = 0; i < 50 && !File.Exists(port); i++)
