@@ -32,16 +32,13 @@ namespace gaugeConnectionManager
         /// </summary>
         public Dictionary<string, GaugeId> manageDeviceDictionaryEntries(Dictionary<string, GaugeId> portName_GaugeIdDictionary)
         {
-            GaugeId tempID = new GaugeId();
-
             List<string> serialPorts = getListOfComportsWithMSP430FriendlyName();
 
             foreach(string s in serialPorts)
             {
                 if (!portName_GaugeIdDictionary.ContainsKey(s))
                 {
-                    tempID = findDeviceIDFromComPortName(s);
-                    portName_GaugeIdDictionary.Add(s, tempID);
+                    portName_GaugeIdDictionary.Add(s, findDeviceIDFromComPortName(s));
                 }
             }
             // Iterates over a ToList copy because removing from the dictionary while enumerating
