@@ -16,7 +16,7 @@ namespace gaugeConnectionManager
         /// </summary>
         public void LoadFromString(string RawIdString)
         {
-            IDstring = RawIdString.ToString();
+            IDstring = RawIdString;
             string[] tempID = RawIdString.Split(',');
             Make = tempID[0];
             Model = tempID[1];

@@ -67,8 +67,8 @@ namespace gaugeConnectionManager
             {
                 // A port with no matching WMI entry falls back to its bare name, which will not
                 // match any description below, so it is skipped.
-                var CIM_COMPort_Caption = allCOMPortsFriendlyNames.Where(p => p["DeviceID"].ToString() == portName.ToString())
-                    .Select(q => q["Caption"].ToString()).FirstOrDefault()??portName.ToString();
+                var CIM_COMPort_Caption = allCOMPortsFriendlyNames.Where(p => p["DeviceID"].ToString() == portName)
+                    .Select(q => q["Caption"].ToString()).FirstOrDefault()??portName;
                 if (
                     CIM_COMPort_Caption.Contains("Digital Pressure Gauge") || //GaugeVI.exe
                     CIM_COMPort_Caption.Contains("MSP430") || //This was the friendly name for an early sensor board
