@@ -17,11 +17,11 @@ namespace gaugeConnectionManager
         public void LoadFromString(string RawIdString)
         {
             IDstring = RawIdString;
-            string[] tempID = RawIdString.Split(',');
-            Make = tempID[0];
-            Model = tempID[1];
-            SerialNumber = tempID[2];
-            FirmwareRevision = tempID[3];
+            string[] fields = RawIdString.Split(',');
+            Make = fields[0];
+            Model = fields[1];
+            SerialNumber = fields[2];
+            FirmwareRevision = fields[3];
         }
     }
 }
